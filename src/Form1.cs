@@ -128,7 +128,7 @@ public class Form1 : Form
             {
                 // ここで選択したファイルの処理を行います
                 string filePath = openFileDialog.FileName;
-                byte[] znodeData = File.ReadAllBytes(filePath);
+                byte[] rawData = File.ReadAllBytes(filePath);
                 // Picking any one of the four parts repacks all four, so each sibling must exist
                 // or ReadAllBytes throws.
                 if (openFileDialog.SafeFileName == "unitdata.znd1" || openFileDialog.SafeFileName == "unitdata.znd2" || openFileDialog.SafeFileName == "unitdata.znd3" || openFileDialog.SafeFileName == "unitdata.znd4")
@@ -136,23 +136,23 @@ public class Form1 : Form
                     // filePath is rewritten for each part; it ends in .znd4, so the output name
                     // below becomes unitdata.bin.
                     filePath = Path.ChangeExtension(filePath, ".znd1");
-                    znodeData = File.ReadAllBytes(filePath);
-                    int raw1Length = znodeData.Length;
-                    byte[] encode1File = BinBmpProcessor.Encode(znodeData);
+                    rawData = File.ReadAllBytes(filePath);
+                    int raw1Length = rawData.Length;
+                    byte[] encode1File = BinBmpProcessor.Encode(rawData);
                     filePath = Path.ChangeExtension(filePath, ".znd2");
-                    znodeData = File.ReadAllBytes(filePath);
-                    int raw2Length = znodeData.Length;
-                    byte[] encode2File = BinBmpProcessor.Encode(znodeData);
+                    rawData = File.ReadAllBytes(filePath);
+                    int raw2Length = rawData.Length;
+                    byte[] encode2File = BinBmpProcessor.Encode(rawData);
                     filePath = Path.ChangeExtension(filePath, ".znd3");
-                    znodeData = File.ReadAllBytes(filePath);
-                    int raw3Length = znodeData.Length;
-                    byte[] encode3File = BinBmpProcessor.Encode(znodeData);
+                    rawData = File.ReadAllBytes(filePath);
+                    int raw3Length = rawData.Length;
+                    byte[] encode3File = BinBmpProcessor.Encode(rawData);
                     filePath = Path.ChangeExtension(filePath, ".znd4");
-                    // znodeData keeps the fourth part's bytes here, and its length becomes the
-                    // fourth raw size in the header, so nothing may reuse znodeData before that
+                    // rawData keeps the fourth part's bytes here, and its length becomes the
+                    // fourth raw size in the header, so nothing may reuse rawData before that
                     // write.
-                    znodeData = File.ReadAllBytes(filePath);
-                    byte[] encode4File = BinBmpProcessor.Encode(znodeData);
+                    rawData = File.ReadAllBytes(filePath);
+                    byte[] encode4File = BinBmpProcessor.Encode(rawData);
                     byte[] outputData;
 
                     using (var ms = new MemoryStream())
@@ -184,7 +184,7 @@ public class Form1 : Form
                         writer.Write(encode3File.Length);//ここの配列は圧縮という名の暴力
                         writer.Write(84 + encode1File.Length + encode2File.Length);
                         writer.Write(0);
-                        writer.Write(znodeData.Length);
+                        writer.Write(rawData.Length);
                         writer.Write(encode4File.Length);//ここの配列は圧縮という名の暴力
                         writer.Write(84 + encode1File.Length + encode2File.Length + encode3File.Length);
                         // Parts are appended in table order so they land at the offsets written
@@ -212,7 +212,7 @@ public class Form1 : Form
                 else
                 {
                     //生データは2バイト解釈しない
-                    byte[] encodeFile = BinBmpProcessor.Encode(znodeData);
+                    byte[] encodeFile = BinBmpProcessor.Encode(rawData);
                     byte[] outputData;
 
                     using (var ms = new MemoryStream())
@@ -227,7 +227,7 @@ public class Form1 : Form
                         // at offset 36.
                         writer.Write(1);
                         writer.Write(0);
-                        writer.Write(znodeData.Length);
+                        writer.Write(rawData.Length);
                         writer.Write(encodeFile.Length);//ここの配列は圧縮という名の暴力
                         writer.Write(36);
                         foreach (var item in encodeFile)
