@@ -159,11 +159,10 @@ public class Form1 : Form
                     using (var writer = new BinaryWriter(ms))
                     {
                         byte[] meta = new byte[16];
-                        byte[] tempbyte;
                         // "BINDBMP Ver1.00" is 15 bytes, so the 16-byte field keeps one zero byte
                         // of padding.
-                        tempbyte = System.Text.Encoding.ASCII.GetBytes("BINDBMP Ver1.00");
-                        Array.Copy(tempbyte, meta, Math.Min(tempbyte.Length, 16));
+                        byte[] magicBytes = System.Text.Encoding.ASCII.GetBytes("BINDBMP Ver1.00");
+                        Array.Copy(magicBytes, meta, Math.Min(magicBytes.Length, meta.Length));
                         writer.Write(meta);
                         // Each int is written as 4 little-endian bytes, which is the order
                         // BitConverter.ToInt32 reads back on little-endian hosts.
@@ -219,9 +218,8 @@ public class Form1 : Form
                     using (var writer = new BinaryWriter(ms))
                     {
                         byte[] meta = new byte[16];
-                        byte[] tempbyte;
-                        tempbyte = System.Text.Encoding.ASCII.GetBytes("BINDBMP Ver1.00");
-                        Array.Copy(tempbyte, meta, Math.Min(tempbyte.Length, 16));
+                        byte[] magicBytes = System.Text.Encoding.ASCII.GetBytes("BINDBMP Ver1.00");
+                        Array.Copy(magicBytes, meta, Math.Min(magicBytes.Length, meta.Length));
                         writer.Write(meta);
                         // A one-table header is 16 + 4 + 16 = 36 bytes, so the single table starts
                         // at offset 36.
