@@ -350,12 +350,11 @@ public class BinBmpProcessor
                     if (i + 1 < rawData.Length && rawData[i] == rawData[i + 1])
                     {
                         byte val = rawData[i];
-                        byte nextval = rawData[i + 1];
                         int len = 0;
                         // The loop stops at len 0xFC and one more byte is then added, so a run
                         // holds at most 253 bytes. Longer stretches continue in a new triple; 300
                         // equal bytes give counts 253 and 47.
-                        while (i + 1 < rawData.Length && rawData[i] == val && rawData[i + 1] == nextval && len < 0xFC)
+                        while (i + 1 < rawData.Length && rawData[i] == val && rawData[i + 1] == val && len < 0xFC)
                         {
                             len++; i++;
                         }
@@ -363,7 +362,7 @@ public class BinBmpProcessor
                         // steps past.
                         len++; i++;
                         writer.Write(val);
-                        writer.Write(nextval);
+                        writer.Write(val);
                         writer.Write((byte)len);
                     }
                     else
