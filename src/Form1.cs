@@ -102,7 +102,7 @@ public class Form1 : Form
                     byte[] decompressedData = BinBmpProcessor.Decode(compressedData, table.UncompressedSize);
                     // For example units.bin becomes units.znd, replacing an existing file of that
                     // name.
-                    string pathToSave = System.IO.Path.ChangeExtension(openFileDialog.FileName, ".znd");
+                    string pathToSave = Path.ChangeExtension(openFileDialog.FileName, ".znd");
                     try
                     {
                         File.WriteAllBytes(pathToSave, decompressedData);
